@@ -276,6 +276,7 @@ namespace uiall
                 
                 // Invoke blocks until the UI thread has set the label.
                 this.Invoke(delg, new object[] { strInfo }); 
+                preUnInst(uii);
 
                 if  (uii.bIssExist)
                 {
@@ -307,6 +308,9 @@ namespace uiall
             string exeFolder = "";
             string exe = "";
 
+            // An app without Path goes on to its uninstaller.
+            if (uii.path == null)
+                return;
             istart = uii.path.LastIndexOf('\\');
             if (istart == -1)
                     return;
