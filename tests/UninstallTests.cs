@@ -12,8 +12,8 @@ namespace uiall.Tests
         static readonly string binDir = AppDomain.CurrentDomain.BaseDirectory;
         static readonly string repoRoot = Path.GetFullPath(Path.Combine(binDir, "..", "..", "..", ".."));
 
-        // Runs "mono uiall.exe args" from the repo root, as the README does, with a helper
-        // process named AmbLED running. Returns the exit code, the output and the log.
+        // Runs "mono uiall.exe args" from the repo root, as the README does, with its log in a
+        // fresh temp folder. Returns the exit code, the output and the log.
         static int RunUiall(string registry, string args, out string[] output, out string log)
         {
             string tmp = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
