@@ -12,12 +12,18 @@ namespace uiall.Tests
         static readonly string binDir = AppDomain.CurrentDomain.BaseDirectory;
         static readonly string repoRoot = Path.GetFullPath(Path.Combine(binDir, "..", "..", "..", ".."));
 
+        static string NewTempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
         // Runs "mono uiall.exe args" from the repo root, as the README does, with its log in a
         // fresh temp folder. Returns the exit code, the output and the log.
         static int RunUiall(string registry, string args, out string[] output, out string log)
         {
-            string tmp = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(tmp);
+            string tmp = NewTempDir();
             var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(binDir, "uiall.exe") + "\" " + args)
             {
                 WorkingDirectory = repoRoot,
@@ -39,8 +45,7 @@ namespace uiall.Tests
 
         static Process StartAmbled()
         {
-            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(dir);
+            string dir = NewTempDir();
             string exe = Path.Combine(dir, "AmbLED");
             File.Copy("/bin/sleep", exe);
             return Process.Start(new ProcessStartInfo(exe, "120") { UseShellExecute = false });
@@ -72,8 +77,7 @@ namespace uiall.Tests
         [Fact]
         public void NothingToRemove_ExitsBeforeStoppingHelpers()
         {
-            string empty = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(empty);
+            string empty = NewTempDir();
             using (var ambled = StartAmbled())
             {
                 int code = RunUiall(empty, "", out string[] output, out string log);
