@@ -152,6 +152,7 @@ namespace uiall
                         // "\"C:\A\setup_ui.iss\"". The existence check uses the unquoted path.
                         tmpUii.uiCmd = (string)(appcentKey.GetValue("Path"));
                         tmpUii.uninstall = (string)(appcentKey.GetValue("Uninstall"));
+                        appcentKey.Close();
 
                         if (tmpUii.uiCmd != null)
                         {
@@ -229,7 +230,9 @@ namespace uiall
                             tmpuii.uninstall = pathTmp.Substring(0, istart - 1);
                         }
                     }
-                    if (tmpuii.uiCmd == null)
+                    // With neither marker found, uiCmd still holds the quoted .iss path or null,
+                    // so the default arguments take its place.
+                    if (istart == -1)
                     {
                         tmpuii.uiCmd = "-l0x0409 -removeonly";
                     }
@@ -284,7 +287,7 @@ namespace uiall
                 }
                 else
                 {
-                    bLaunched = LaunchAndWait(uii.uninstall, null, ref res, true);
+                    bLaunched = LaunchAndWait(uii.uninstall, uii.uiCmd, ref res, true);
                 }
                 // A failure is only logged, and the loop goes on to the next app.
                 if (!bLaunched || res != 0)
@@ -393,6 +396,7 @@ namespace uiall
             catch(Exception ex74)
             {
                 Program.logfile.wrLog("[ex74]: " + ex74.Message, true);
+                bLaunched = false;
             }
             // Releases the process handle whether or not the launch threw.
             ps.Close();

@@ -61,12 +61,14 @@ namespace uiall.Tests
                 Assert.Equal(0, code);
                 Assert.True(ambled.WaitForExit(5000), "AmbLED still runs");
                 Assert.Contains(output, l => l.EndsWith("/stubs/uninstaller.sh /s /f1.\\stubs\\apps\\AppB\\setup_ui.iss -removeonly"));
-                // App A and Smart TimeLock: started with no arguments, the repeated App A not at all.
-                Assert.Equal(2, output.Count(l => l.EndsWith("/stubs/uninstaller.sh")));
+                // Without a response file, the arguments that ModifyCmd split off or chose go along;
+                // the repeated App A does not run.
+                Assert.Single(output, l => l.EndsWith("/stubs/uninstaller.sh -runfromtemp -l0x0409 -removeonly"));
+                Assert.Single(output, l => l.EndsWith("/stubs/uninstaller.sh -l0x0409 -removeonly"));
                 int stl = Array.FindIndex(output, l => l.EndsWith("/SmartTimeLock/stlServiceCtrl.exe stop"));
                 Assert.True(stl >= 0, string.Join("\n", output));
                 Assert.EndsWith("/SmartTimeLock/TimeMgmtDaemon.exe /GBSMART6 --Uinstall", output[stl + 1]);
-                Assert.EndsWith("/stubs/uninstaller.sh", output[stl + 2]);
+                Assert.EndsWith("/stubs/uninstaller.sh /Mabc /X", output[stl + 2]);
 
                 Assert.Contains("Uninstall App C fail.", log);
                 Assert.Single(log.Split('\n'), l => l.Contains("Uninstall App A now"));
