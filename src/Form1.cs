@@ -96,9 +96,9 @@ namespace uiall
                     p.Kill();
                 }
             }
-            catch(Exception ex23)
+            catch(Exception ex)
             {
-                Program.logfile.wrLog("[ex28]: " + ex23.Message, true);
+                Program.logfile.wrLog("[ex28]: " + ex.Message, true);
             }
         }
         private void ReadRegData(RegistryKey rootKey)
@@ -169,9 +169,9 @@ namespace uiall
                             }
                         }
                     }
-                    catch (Exception ex41)
+                    catch (Exception ex)
                     {
-                        Program.logfile.wrLog("[ex41]: " + ex41.Message, true);
+                        Program.logfile.wrLog("[ex41]: " + ex.Message, true);
                     }
 
                     // Only entries with both Name and Uninstall are kept. A repeated Name keeps
@@ -192,9 +192,9 @@ namespace uiall
                 } 
 
             }
-            catch(Exception ex33)
+            catch(Exception ex)
             {
-                Program.logfile.wrLog("[ex33]: " + ex33.Message, true);
+                Program.logfile.wrLog("[ex33]: " + ex.Message, true);
             }
             
         }
@@ -393,9 +393,9 @@ namespace uiall
                     iRes = ps.ExitCode;
                 }
             }
-            catch(Exception ex74)
+            catch(Exception ex)
             {
-                Program.logfile.wrLog("[ex74]: " + ex74.Message, true);
+                Program.logfile.wrLog("[ex74]: " + ex.Message, true);
                 bLaunched = false;
             }
             // Releases the process handle whether or not the launch threw.
