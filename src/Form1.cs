@@ -71,7 +71,7 @@ namespace uiall
 
             // System.Timers.Timer raises Elapsed on a pool thread, so the handler updates the
             // label through Invoke.
-            t1.Elapsed += new System.Timers.ElapsedEventHandler(t1_hander);
+            t1.Elapsed += new System.Timers.ElapsedEventHandler(t1_handler);
             t1.Start();
 
         }
@@ -328,7 +328,7 @@ namespace uiall
             }
 
         }
-        private void t1_hander(object sender, System.Timers.ElapsedEventArgs e)
+        private void t1_handler(object sender, System.Timers.ElapsedEventArgs e)
         {
             Delg_SetMsg delg = new Delg_SetMsg(delg_setMsg);
             string strInfo = String.Format("Uninstall {0} now ", cur_item);
