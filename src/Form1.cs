@@ -24,8 +24,6 @@ namespace uiall
         private void Form1_Load(object sender, EventArgs e)
         {
 
-            uiInfo tmpUii;
-            string strInfo;
             string[] uiProcX = {"ApCent",
                 "HCLOUD", 
                 "AutoGreen", 
@@ -60,9 +58,7 @@ namespace uiall
                 KillProc(proc);
             }
 
-            tmpUii = lst_uiInfo[0];
-            strInfo = String.Format("Uninstall {0} now ", tmpUii.apName);
-            labMsg.Text = strInfo; 
+            labMsg.Text = String.Format("Uninstall {0} now ", lst_uiInfo[0].apName);
 
             // Running the uninstallers on a background thread keeps the UI thread free to service
             // Invoke calls. It also means this thread does not keep the process alive.
@@ -207,18 +203,14 @@ namespace uiall
                 uiInfo tmpuii = lst_uiInfo[i];
                 if (tmpuii.bIssExist == false)
                 {
-                    string pathTmp = null;
-                    string tmpUiStr = null;
-                    pathTmp = tmpuii.uninstall;
+                    string pathTmp = tmpuii.uninstall;
                     // A "/M" marker splits the command. For example, "setup.exe /Mabc" gives uiCmd
                     // "/Mabc /X" and uninstall "setup.exe". The istart - 1 drops the one separator
                     // before the marker, so the marker must not start the string.
                     istart = pathTmp.IndexOf("/M");
                     if (istart != -1)
                     {
-                        tmpUiStr = pathTmp.Substring(istart);
-                        tmpUiStr = tmpUiStr + " /X";
-                        tmpuii.uiCmd = tmpUiStr;
+                        tmpuii.uiCmd = pathTmp.Substring(istart) + " /X";
                         tmpuii.uninstall = pathTmp.Substring(0, istart - 1);
                     }
                     else
