@@ -273,14 +273,7 @@ namespace uiall
                 this.Invoke(delg, new object[] { strInfo }); 
                 preUnInst(uii);
 
-                if  (uii.bIssExist)
-                {
-                    bLaunched = LaunchAndWait(uii.uninstall, uii.uiCmd, ref res, true);
-                }
-                else
-                {
-                    bLaunched = LaunchAndWait(uii.uninstall, uii.uiCmd, ref res, true);
-                }
+                bLaunched = LaunchAndWait(uii.uninstall, uii.uiCmd, ref res, true);
                 // A failure is only logged, and the loop goes on to the next app.
                 if (!bLaunched || res != 0)
                 {
